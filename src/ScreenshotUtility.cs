@@ -61,9 +61,15 @@ namespace DranoNex.ScreenshotCreator
             int antiAliasing = useAntiAliasing ? QualitySettings.antiAliasing > 0 ? QualitySettings.antiAliasing : 1 : -1; //Use the project quality settings if above 0, else 1x; -1 when anti-aliasing is not used
 
             // Both textures are recreated whenever the size or anti-aliasing level changes, since
-            // a created render texture keeps the settings it was made with.
+            // a created render texture keeps the settings it was made with; the old ones are
+            // released first so their GPU memory is not leaked.
             if (renderTexture == null || renderTexture.width != aaWidth || renderTexture.height != aaHeight || renderTextureAntiAliasing != antiAliasing)
             {
+                if (renderTexture != null)
+                {
+                    renderTexture.Release();
+                    renderTextureBlitDestinationTexture.Release();
+                }
                 renderTexture = new RenderTexture(aaWidth, aaHeight, 32, RenderTextureFormat.ARGB32);
                 renderTextureBlitDestinationTexture = new RenderTexture(aaWidth, aaHeight, 32, RenderTextureFormat.ARGB32);
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using DranoNex.ScreenshotCreator;
 using UnityEngine;
@@ -91,7 +92,7 @@ public class ScreenshotUtilityTests : IDisposable
     }
 
     [Fact]
-    public void AntiAliasingComesFromQualitySettingsWithZeroAsOne()
+    public void AntiAliasingComesFromQualitySettingsWithZeroAsOneAndReplacedTexturesAreReleased()
     {
         var camera = AddCamera(0f, new Rect(0f, 0f, 1f, 1f), Blue);
         var field = typeof(ScreenshotUtility).GetField("renderTexture", BindingFlags.NonPublic | BindingFlags.Static);
@@ -102,8 +103,11 @@ public class ScreenshotUtilityTests : IDisposable
         }
 
         Assert.Equal(1, Capture(true));
+        var replaced = new[] { "renderTexture", "renderTextureBlitDestinationTexture" }.Select(name =>
+            (RenderTexture)typeof(ScreenshotUtility).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ToList();
         QualitySettings.antiAliasing = 4;
         Assert.Equal(4, Capture(true));
+        Assert.All(replaced, old => Assert.False(old.IsCreated()));
         Assert.Equal(1, Capture(false));
     }
 }

@@ -115,6 +115,8 @@ namespace UnityEngine
         public bool IsCreated() => created;
 
         public bool Create() => created = width >= 1 && height >= 1;
+
+        public void Release() { created = false; }
     }
 
     public class Texture2D : Texture
@@ -142,7 +144,12 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) => Array.Copy(source.pixels, dest.pixels, source.pixels.Length);
+        // Like Unity, a destination that is not created yet is created on use.
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            dest.Create();
+            Array.Copy(source.pixels, dest.pixels, source.pixels.Length);
+        }
     }
 
     public static class QualitySettings
