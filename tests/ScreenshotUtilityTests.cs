@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using DranoNex.ScreenshotCreator;
 using UnityEngine;
@@ -95,16 +94,16 @@ public class ScreenshotUtilityTests : IDisposable
     public void AntiAliasingComesFromQualitySettingsWithZeroAsOneAndReplacedTexturesAreReleased()
     {
         var camera = AddCamera(0f, new Rect(0f, 0f, 1f, 1f), Blue);
-        var field = typeof(ScreenshotUtility).GetField("renderTexture", BindingFlags.NonPublic | BindingFlags.Static);
+        RenderTexture Texture(string name) =>
+            (RenderTexture)typeof(ScreenshotUtility).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         int Capture(bool useAntiAliasing)
         {
             ScreenshotUtility.RenderCamera(camera, null, 2, 2, 1, useAntiAliasing, true);
-            return ((RenderTexture)field.GetValue(null)).antiAliasing;
+            return Texture("renderTexture").antiAliasing;
         }
 
         Assert.Equal(1, Capture(true));
-        var replaced = new[] { "renderTexture", "renderTextureBlitDestinationTexture" }.Select(name =>
-            (RenderTexture)typeof(ScreenshotUtility).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ToList();
+        var replaced = new[] { Texture("renderTexture"), Texture("renderTextureBlitDestinationTexture") };
         QualitySettings.antiAliasing = 4;
         Assert.Equal(4, Capture(true));
         Assert.All(replaced, old => Assert.False(old.IsCreated()));
