@@ -57,7 +57,7 @@ namespace DranoNex.ScreenshotCreator
             // 2 gives a 3840x2160 texture.
             int aaHeight = height * scale;
             // With anti-aliasing on, a quality setting of 0 becomes 1, i.e. a single sample; -1
-            // marks it off, so switching the option forces a rebuild above.
+            // marks it off, so switching the option forces a rebuild below.
             int antiAliasing = useAntiAliasing ? QualitySettings.antiAliasing > 0 ? QualitySettings.antiAliasing : 1 : -1; //Use the project quality settings if above 0, else 1x; -1 when anti-aliasing is not used
 
             // Both textures are recreated whenever the size or anti-aliasing level changes, since
