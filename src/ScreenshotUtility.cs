@@ -34,10 +34,10 @@ namespace DranoNex.ScreenshotCreator
             //Sort the cameras by depth
             cameras = cameras.OrderBy(o => o.depth).ToList();
 
-            //Obtain the primary camera (the one with the lowest depth), then remove it from the cameras list.
-            var primaryCamera = cameras[0];
             // The lowest-depth camera draws first, and the others then draw over it in ascending
             // depth order.
+            //Obtain the primary camera (the one with the lowest depth), then remove it from the cameras list.
+            var primaryCamera = cameras[0];
             cameras.RemoveAt(0);
 
             return RenderCamera(primaryCamera, cameras, width, height, scale, useAntiAliasing, allowAlphaChannel);
@@ -52,9 +52,9 @@ namespace DranoNex.ScreenshotCreator
             Rect captureRatio = new Rect(0f, 0f, 1f, 1f);
 
             // Calculations are based on the target texture size (note that 'scale' uniformly scales the texture)
-            int aaWidth = width * scale;
             // The output is the requested size multiplied by scale; for example 1920x1080 at scale
             // 2 gives a 3840x2160 texture.
+            int aaWidth = width * scale;
             int aaHeight = height * scale;
             // With anti-aliasing on, a quality setting of 0 becomes 1, i.e. a single sample; -1
             // marks it off, so switching the option forces a rebuild below.
